@@ -268,7 +268,9 @@ namespace VALTARA
         LoginAsignadoOtroUsuario = 13,
         ServidorIncompatible = 14,
         ServidorLocalNoEncontrado = 15,
-        ErrorNoDefinido = 16
+        ErrorNoDefinido = 16,
+        ConexionCorrecta = 17,
+        ConexionFallidaOtroError = 18
     }
     #endregion Fin TYPE SQL ERROR
 

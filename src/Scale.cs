@@ -9,7 +9,6 @@
  */
 using System;
 using System.Linq;
-using Torderio.Net.SerialPort;
 using System.Threading;
 using System.ComponentModel;
 using System.Windows.Threading;
