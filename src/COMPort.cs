@@ -52,7 +52,7 @@ namespace VALTARA
                 Conexion.ReadTimeout = 15000;
                 Conexion.DtrEnable = true;
                 Conexion.RtsEnable = true;
-                Conexion.PortName = "COM" + portNumber.ToString();
+                Conexion.PortName = Environment.OSVersion.Platform == PlatformID.Unix ? "/dev/ttyS" + (portNumber - 1) : "COM" + portNumber.ToString();
                 Conexion.BaudRate = baudRate;
                 Conexion.DataBits = 8;
                 Conexion.StopBits = StopBits.One;

@@ -1,0 +1,107 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Windows.Threading;
+
+namespace VALTARA.Tests
+{
+    /// <summary>
+    /// Starts a stand-in from stubs/ for one test and stops it afterwards.
+    /// </summary>
+    public class StandIn : IDisposable
+    {
+        public static readonly string Root = FindRoot();
+        private readonly Process process;
+
+        public StandIn(string script, string arguments)
+        {
+            process = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(Root, "stubs", script) + "\" " + arguments)
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            });
+            if (process.StandardOutput.ReadLine() != "ready")
+            {
+                throw new InvalidOperationException(script + " did not start");
+            }
+        }
+
+        /// <summary>
+        /// A line on the stand-in's standard input, e.g. a weight in kg for the scale.
+        /// </summary>
+        public void Send(string line)
+        {
+            process.StandardInput.WriteLine(line);
+            process.StandardInput.Flush();
+        }
+
+        public void Dispose()
+        {
+            process.StandardInput.Close();
+            if (!process.WaitForExit(3000))
+            {
+                process.Kill();
+            }
+        }
+
+        private static string FindRoot()
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(dir, "stubs", "scale.py")))
+            {
+                dir = Path.GetDirectoryName(dir.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            return dir;
+        }
+
+        /// <summary>
+        /// Runs the calling thread's dispatcher, as a host's UI thread does, until done holds or
+        /// the seconds pass.
+        /// </summary>
+        public static bool Pump(Func<bool> done, double seconds)
+        {
+            DispatcherFrame frame = new DispatcherFrame();
+            DateTime deadline = DateTime.Now.AddSeconds(seconds);
+            DispatcherTimer timer = new DispatcherTimer(TimeSpan.FromMilliseconds(20), DispatcherPriority.Background,
+                (s, e) => { if (done() || DateTime.Now > deadline) frame.Continue = false; }, Dispatcher.CurrentDispatcher);
+            timer.Start();
+            Dispatcher.PushFrame(frame);
+            timer.Stop();
+            return done();
+        }
+
+        /// <summary>
+        /// Makes the calling thread a host's UI thread: BackgroundWorker completions come back to
+        /// its dispatcher.
+        /// </summary>
+        public static void UseDispatcher()
+        {
+            SynchronizationContext.SetSynchronizationContext(new DispatcherContext(Dispatcher.CurrentDispatcher));
+        }
+    }
+
+    /// <summary>
+    /// What WPF's DispatcherSynchronizationContext does for a host (Mono lacks it).
+    /// </summary>
+    internal class DispatcherContext : SynchronizationContext
+    {
+        private readonly Dispatcher dispatcher;
+
+        public DispatcherContext(Dispatcher dispatcher)
+        {
+            this.dispatcher = dispatcher;
+        }
+
+        public override void Post(SendOrPostCallback callback, object state)
+        {
+            dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => callback(state)));
+        }
+
+        public override SynchronizationContext CreateCopy()
+        {
+            return this;
+        }
+    }
+}
