@@ -93,9 +93,6 @@ namespace VALTARA
         {
             using (SqlConnection connection = GetConnection())
             {
-                // Calculate the CRC before inserting the record
-                transaction.CRC = CalculateHash(transaction);
-
                 connection.Open();
 
                 // Build sql command
@@ -190,6 +187,8 @@ namespace VALTARA
             command.Parameters["@IdSeller"].Value = transaction.IdSeller;
             command.Parameters["@IdItem"].Value = transaction.IdItem;
 
+            // Calculate the CRC once IsReturn is set, before inserting the record
+            transaction.CRC = CalculateHash(transaction);
             command.Parameters["@CRC"].Value = transaction.CRC;
         }
 

@@ -372,5 +372,75 @@ namespace VALTARA.Tests
             Assert.True(StandIn.Pump(() => sale != null, 30));
             Assert.Equal(TypeScaleError.ErrorDatabaseConnection, sale.Error);
         }
+
+        private SaleResult Sell()
+        {
+            SaleResult sale = null;
+            EventHandler<SaleCompletedEventArgs> completed = (s, e) => sale = e.Result;
+            scale.SaleCompleted += completed;
+            scale.SaleAsync(4);
+            Assert.True(StandIn.Pump(() => sale != null, 30));
+            scale.SaleCompleted -= completed;
+            return sale;
+        }
+
+        [Fact]
+        public void SellsAndStoresTheTransaction()
+        {
+            using (new SqlStandIn())
+            {
+                DatabaseTests.CreateDatabase(new List<int>());
+                Connect();
+                DateTime clock = new DateTime(2026, 11, 30, 18, 45, 0);
+                scale.SetDateTime(clock);
+                device.Send("2");
+                scale.SetItem(7, SaleType.ByWeight, 250, false, 0, "Apples");
+                WaitForReading(r => r.Import == 5m && r.Flags.HayPesoEstable);
+
+                SaleResult sale = Sell();
+                Assert.True(sale.Ok, sale.ErrorMessage);
+                Transaction stored = new TransactionService().GetTransaction(sale.Transaction.IdTransaction);
+                Assert.Equal(new object[] { 2m, 2.5m, 5m, 7, 4, false }, new object[] { stored.Weight, stored.Price, stored.Import, stored.IdItem, stored.IdSeller, stored.IsReturn });
+                Assert.InRange(stored.Date, clock, clock.AddSeconds(5));
+                Assert.True(new TransactionService().TestCRC(stored));
+
+                device.Send("1");
+                WaitForReading(r => r.Weight == 1m && !r.Flags.IsModoVenta);
+                Assert.Equal(5m, scale.GetGrandTotal().GrandTotal);
+
+                Assert.True(scale.ChangePriceSign().Ok);
+                WaitForReading(r => r.Import == -2.5m && r.Flags.HayPesoEstable);
+                SaleResult refund = Sell();
+                Assert.True(refund.Ok, refund.ErrorMessage);
+                Transaction storedRefund = new TransactionService().GetTransaction(refund.Transaction.IdTransaction);
+                Assert.True(storedRefund.IsReturn);
+                Assert.Equal(-2.5m, storedRefund.Import);
+                Assert.True(new TransactionService().TestCRC(storedRefund));
+            }
+        }
+
+        [Fact]
+        public void SaleRefusesLightWeightAndASaleInProgress()
+        {
+            using (new SqlStandIn())
+            {
+                DatabaseTests.CreateDatabase(new List<int>());
+                Connect();
+                scale.Configuration.ModeSold = 3;
+                scale.SaveConfiguration(false);
+                scale.CommitChangesConfiguration(true);
+                scale.LoadConfiguration();
+                scale.MinimumWeight = 200;
+                device.Send("0.1");
+                scale.SetItem(7, SaleType.ByWeight, 250, false, 0, "Apples");
+                WaitForReading(r => r.Weight == 0.1m && r.Flags.HayPesoEstable);
+                Assert.Equal(TypeScaleError.PesoDebajoMinimoRequerido, Sell().Error);
+
+                device.Send("0.3");
+                WaitForReading(r => r.Weight == 0.3m && r.Flags.HayPesoEstable);
+                Assert.True(Sell().Ok);
+                Assert.Equal(TypeScaleError.ExisteVentaEnProceso, Sell().Error);
+            }
+        }
     }
 }

@@ -83,6 +83,31 @@ namespace VALTARA.Tests
     }
 
     /// <summary>
+    /// The stand-in SQL Server on a port of this machine with a data folder of its own, named in
+    /// the library's setting (Configuration.LocalServer).
+    /// </summary>
+    public class SqlStandIn : IDisposable
+    {
+        public const int PORT = 14330;
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "valtara-sql-" + Guid.NewGuid().ToString("N"));
+        private readonly StandIn server;
+
+        public SqlStandIn()
+        {
+            server = new StandIn("sqlserver.py", PORT + " \"" + folder + "\"");
+            new Configuration { LocalServer = "127.0.0.1," + PORT }.Save();
+        }
+
+        public void Dispose()
+        {
+            // Pooled connections and pooled login errors belong to this stand-in only.
+            System.Data.SqlClient.SqlConnection.ClearAllPools();
+            server.Dispose();
+            Directory.Delete(folder, true);
+        }
+    }
+
+    /// <summary>
     /// What WPF's DispatcherSynchronizationContext does for a host (Mono lacks it).
     /// </summary>
     internal class DispatcherContext : SynchronizationContext
