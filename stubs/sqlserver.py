@@ -380,7 +380,6 @@ def main():
     listener.bind(("127.0.0.1", int(sys.argv[1])))
     listener.listen(16)
     print("ready", flush=True)
-    threading.Thread(target=lambda: sys.stdin.read() or os._exit(0), daemon=True).start()
     while True:
         sock, _ = listener.accept()
         threading.Thread(target=Session(server, sock).run, daemon=True).start()

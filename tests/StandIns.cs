@@ -40,7 +40,7 @@ namespace VALTARA.Tests
         public void Dispose()
         {
             process.StandardInput.Close();
-            if (!process.WaitForExit(3000))
+            if (!process.WaitForExit(500))
             {
                 process.Kill();
             }
