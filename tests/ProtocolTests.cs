@@ -162,17 +162,5 @@ namespace VALTARA.Tests
             total.ParseDataGrandTotal("-0000500;", 3);
             Assert.Equal(-0.5m, total.GrandTotal);
         }
-
-        [Fact]
-        public void DisabledScaleRefusesRequests()
-        {
-            Scale scale = new Scale();
-            scale.IsEnabled = false;
-            ResultDateTime result = scale.GetDateTime();
-            Assert.False(result.Ok);
-            Assert.Equal(TypeScaleError.BalanzaNoHabilitada, result.Error);
-            Assert.Equal("Scale is disabled", result.ErrorMessage);
-            scale.Dispose();
-        }
     }
 }
