@@ -14,11 +14,6 @@ namespace VALTARA.Tests
     {
         private readonly SqlStandIn server = new SqlStandIn();
 
-        public DatabaseTests()
-        {
-            StandIn.UseDispatcher();
-        }
-
         public void Dispose()
         {
             server.Dispose();

@@ -21,7 +21,6 @@ namespace VALTARA.Tests
         public ScaleTests()
         {
             device = new StandIn("scale.py", PORT.ToString());
-            StandIn.UseDispatcher();
             scale = new Scale();
             scale.InitializationCompleted += (s, e) => initialization = e.Result;
             scale.Refresh += (s, e) => refreshes.Add(e.DisplayInfo);
@@ -36,7 +35,7 @@ namespace VALTARA.Tests
 
         private void Connect()
         {
-            scale.Initialize(PORT, 9600);
+            StandIn.OnDispatcher(() => scale.Initialize(PORT, 9600));
             Assert.True(StandIn.Pump(() => initialization != null, 20));
             Assert.True(initialization.Ok, initialization.ErrorMessage);
         }
@@ -333,7 +332,7 @@ namespace VALTARA.Tests
             Scale next = new Scale();
             ResultFunction result = null;
             next.InitializationCompleted += (s, e) => result = e.Result;
-            next.Initialize(PORT, 9600);
+            StandIn.OnDispatcher(() => next.Initialize(PORT, 9600));
             Assert.True(StandIn.Pump(() => result != null, 20));
             Assert.True(result.Ok);
             next.Dispose();
@@ -355,7 +354,7 @@ namespace VALTARA.Tests
         public void ReportsThePortErrorWithNoScale()
         {
             device.Dispose();
-            scale.Initialize(PORT, 9600);
+            StandIn.OnDispatcher(() => scale.Initialize(PORT, 9600));
             Assert.True(StandIn.Pump(() => initialization != null, 20));
             Assert.Equal(TypeScaleError.CannotOpenPort, initialization.Error);
             Assert.False(scale.IsConnected);

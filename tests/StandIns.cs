@@ -67,18 +67,27 @@ namespace VALTARA.Tests
             DispatcherTimer timer = new DispatcherTimer(TimeSpan.FromMilliseconds(20), DispatcherPriority.Background,
                 (s, e) => { if (done() || DateTime.Now > deadline) frame.Continue = false; }, Dispatcher.CurrentDispatcher);
             timer.Start();
-            Dispatcher.PushFrame(frame);
+            OnDispatcher(() => Dispatcher.PushFrame(frame));
             timer.Stop();
             return done();
         }
 
         /// <summary>
-        /// Makes the calling thread a host's UI thread: BackgroundWorker completions come back to
-        /// its dispatcher.
+        /// Runs the action as on a host's UI thread, where BackgroundWorker completions come back
+        /// to the dispatcher; xunit's own context is put back afterwards.
         /// </summary>
-        public static void UseDispatcher()
+        public static void OnDispatcher(Action action)
         {
+            SynchronizationContext previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(new DispatcherContext(Dispatcher.CurrentDispatcher));
+            try
+            {
+                action();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
         }
     }
 
