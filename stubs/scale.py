@@ -379,6 +379,8 @@ class Scale:
                                 time.strftime("%H:%M:%S", when))
 
     def set_clock(self, fields, date):
+        if len(fields) != 6 or not fields.isdigit():
+            return NAK, BAD_ARGUMENT
         try:
             a, b, c = int(fields[0:2]), int(fields[2:4]), int(fields[4:6])
             now = self.now()
@@ -392,10 +394,10 @@ class Scale:
             return NAK, BAD_ARGUMENT
 
     def function_56(self, data):  # date ddmmyy
-        return self.set_clock(data, True) if len(data) == 6 and data.isdigit() else (NAK, BAD_ARGUMENT)
+        return self.set_clock(data, True)
 
     def function_57(self, data):  # time hhmmss
-        return self.set_clock(data, False) if len(data) == 6 and data.isdigit() else (NAK, BAD_ARGUMENT)
+        return self.set_clock(data, False)
 
     def function_58(self, data):  # clock
         return time.strftime(";%d/%m/%y_%H:%M:%S;", self.now())

@@ -19,11 +19,6 @@ namespace VALTARA.Tests
             server.Dispose();
         }
 
-        private static void SetLocalServer(string localServer)
-        {
-            new Configuration { LocalServer = localServer }.Save();
-        }
-
         public static DatabaseCreatedEventArgs CreateDatabase(List<int> progress)
         {
             DatabaseCreator creator = new DatabaseCreator();
@@ -108,7 +103,7 @@ namespace VALTARA.Tests
             File.Delete(AppDomain.CurrentDomain.BaseDirectory + "VALTARA.settings");
             Assert.Equal(TipoErrorSQL.ServidorLocalNoEncontrado, TestLocal().TypeError);
 
-            SetLocalServer("127.0.0.1,1");
+            SqlStandIn.SetLocalServer("127.0.0.1,1");
             TestLocalConnectionCompletedEventArgs refused = TestLocal();
             Assert.False(refused.Ok);
             Assert.Equal(TipoErrorSQL.ErrorConexion, refused.TypeError);

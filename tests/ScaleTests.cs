@@ -363,7 +363,7 @@ namespace VALTARA.Tests
         [Fact]
         public void SaleNeedsTheDatabase()
         {
-            new Configuration { LocalServer = "127.0.0.1,1" }.Save();
+            SqlStandIn.SetLocalServer("127.0.0.1,1");
             Connect();
             SaleResult sale = null;
             scale.SaleCompleted += (s, e) => sale = e.Result;

@@ -104,7 +104,15 @@ namespace VALTARA.Tests
         public SqlStandIn()
         {
             server = new StandIn("sqlserver.py", PORT + " \"" + folder + "\"");
-            new Configuration { LocalServer = "127.0.0.1," + PORT }.Save();
+            SetLocalServer("127.0.0.1," + PORT);
+        }
+
+        /// <summary>
+        /// Stores the server the library's classes connect to.
+        /// </summary>
+        public static void SetLocalServer(string localServer)
+        {
+            new Configuration { LocalServer = localServer }.Save();
         }
 
         public void Dispose()
