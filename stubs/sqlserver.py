@@ -6,7 +6,7 @@ commands: PRELOGIN (no encryption, no MARS), LOGIN7 (any login is accepted, Wind
 database it names must exist, else error 4060), SQL batches and sp_executesql RPC calls. It keeps
 the data by handing the SQL to SQLite, one file per database in the folder it is given, after the
 few rewrites the library's statements need (DELETE with no FROM, @@IDENTITY, SYSDATABASES,
-IDENTITY columns, CREATE DATABASE and USE). Errors carry SQL Server's numbers.
+IDENTITY columns, CREATE DATABASE and USE). A statement SQLite can't run comes back as one error.
 
     python3 stubs/sqlserver.py PORT FOLDER
 It prints "ready" once it listens. The library finds it through its setting
@@ -67,7 +67,7 @@ def read_value(data, pos):
     """Reads one RPC parameter's TYPE_INFO and value; returns (value, new position)."""
     kind = data[pos]
     pos += 1
-    if kind in (0x26, 0x68, 0x6D, 0x6F):  # INTN, BITN, FLTN, DATETIMN
+    if kind in (0x26, 0x68, 0x6F):  # INTN, BITN, DATETIMN
         pos += 1
         size = data[pos]
         raw = data[pos + 1:pos + 1 + size]
@@ -78,12 +78,10 @@ def read_value(data, pos):
             return int.from_bytes(raw, "little", signed=True), pos
         if kind == 0x68:
             return raw[0], pos
-        if kind == 0x6D:
-            return struct.unpack("<d" if size == 8 else "<f", raw)[0], pos
-        days, ticks = struct.unpack("<iI", raw) if size == 8 else struct.unpack("<HH", raw)
-        moment = EPOCH + datetime.timedelta(days=days, milliseconds=ticks * 10 / 3.0 if size == 8 else ticks * 60000)
+        days, ticks = struct.unpack("<iI", raw)
+        moment = EPOCH + datetime.timedelta(days=days, milliseconds=ticks * 10 / 3.0)
         return moment.strftime(DATE_FORMAT)[:23], pos
-    if kind in (0x6A, 0x6C):  # DECIMALN, NUMERICN
+    if kind == 0x6C:  # NUMERICN
         scale = data[pos + 2]
         size = data[pos + 3]
         raw = data[pos + 4:pos + 4 + size]
@@ -92,32 +90,16 @@ def read_value(data, pos):
             return None, pos
         value = decimal.Decimal(int.from_bytes(raw[1:], "little")).scaleb(-scale)
         return value if raw[0] == 1 else -value, pos
-    if kind in (0xE7, 0xA7, 0xEF, 0xAF):  # NVARCHAR, VARCHAR, NCHAR, CHAR
-        maxlen = struct.unpack_from("<H", data, pos)[0]
-        pos += 2 + 5
-        encoding = "utf-16-le" if kind in (0xE7, 0xEF) else "latin-1"
-        if maxlen == 0xFFFF:  # (max): partially length-prefixed
-            total = struct.unpack_from("<Q", data, pos)[0]
-            pos += 8
-            if total == 0xFFFFFFFFFFFFFFFF:
-                return None, pos
-            chunks = b""
-            while True:
-                size = struct.unpack_from("<I", data, pos)[0]
-                pos += 4
-                if size == 0:
-                    return chunks.decode(encoding), pos
-                chunks += data[pos:pos + size]
-                pos += size
-        size = struct.unpack_from("<H", data, pos)[0]
-        pos += 2
+    if kind == 0xE7:  # NVARCHAR
+        size = struct.unpack_from("<H", data, pos + 7)[0]  # after the max length and collation
+        pos += 9
         if size == 0xFFFF:
             return None, pos
-        return data[pos:pos + size].decode(encoding), pos + size
+        return data[pos:pos + size].decode("utf-16-le"), pos + size
     raise SqlError(8016, "The stand-in does not take parameters of TDS type 0x%02X." % kind)
 
 
-def column(name, declared, value):
+def column(name, declared):
     """TYPE_INFO for a result column, and a writer for its values."""
     declared = (declared or "").lower()
     if declared.startswith(("decimal", "numeric")) or name == "@@IDENTITY":
@@ -142,19 +124,8 @@ def column(name, declared, value):
         return bytes([0x6F, 8]), write
     if declared == "bit":
         return bytes([0x68, 1]), lambda v: b"\x00" if v is None else bytes([1, 1 if v else 0])
-    if declared in ("int", "smallint", "tinyint") or name.upper().startswith("COUNT("):
-        return bytes([0x26, 4]), lambda v: b"\x00" if v is None else b"\x04" + struct.pack("<i", v)
-    if declared in ("bigint", "integer") or (not declared and isinstance(value, int)):
-        return bytes([0x26, 8]), lambda v: b"\x00" if v is None else b"\x08" + struct.pack("<q", v)
-    if declared in ("float", "real") or isinstance(value, float):
-        return bytes([0x6D, 8]), lambda v: b"\x00" if v is None else b"\x08" + struct.pack("<d", v)
-
-    def write_text(v):
-        if v is None:
-            return b"\xff\xff"
-        raw = str(v).encode("utf-16-le")
-        return struct.pack("<H", len(raw)) + raw
-    return bytes([0xE7]) + struct.pack("<H", 8000) + COLLATION, write_text
+    # int, and COUNT(...)
+    return bytes([0x26, 4]), lambda v: b"\x00" if v is None else b"\x04" + struct.pack("<i", v)
 
 
 # --- a client's session -------------------------------------------------------------------------
@@ -184,10 +155,7 @@ class Session:
         return data
 
     def send(self, payload):
-        chunks = [payload[i:i + 4088] for i in range(0, len(payload), 4088)] or [b""]
-        for number, chunk in enumerate(chunks):
-            last = number == len(chunks) - 1
-            self.sock.sendall(struct.pack(">BBHHBB", REPLY, 1 if last else 0, len(chunk) + 8, 0, (number + 1) % 256, 0) + chunk)
+        self.sock.sendall(struct.pack(">BBHHBB", REPLY, 1, len(payload) + 8, 0, 1, 0) + payload)
 
     def run(self):
         try:
@@ -244,13 +212,9 @@ class Session:
                                   check_same_thread=False, timeout=10)
 
     def rpc(self, data):
-        name_length = struct.unpack_from("<H", data, 0)[0]
-        if name_length == 0xFFFF:
-            procedure, pos = struct.unpack_from("<H", data, 2)[0], 4
-        else:
-            procedure, pos = data[2:2 + 2 * name_length].decode("utf-16-le").lower(), 2 + 2 * name_length
-        pos += 2  # option flags
-        parameters = []
+        if struct.unpack_from("<HH", data, 0) != (0xFFFF, 10):  # sp_executesql, by its id
+            return error(2812, "The stand-in takes sp_executesql calls only.") + done(DONE_ERROR, kind=0xFE)
+        pos, parameters = 6, []  # after the option flags
         try:
             while pos < len(data):
                 size = data[pos]
@@ -258,8 +222,6 @@ class Session:
                 pos += 1 + 2 * size + 1  # name, status flags
                 value, pos = read_value(data, pos)
                 parameters.append((name.lstrip("@"), value))
-            if procedure not in (10, "sp_executesql"):
-                raise SqlError(2812, "Could not find stored procedure '%s'." % procedure)
         except SqlError as e:
             return error(e.number, str(e)) + done(DONE_ERROR, kind=0xFE)
         statement = parameters[0][1]
@@ -274,11 +236,8 @@ class Session:
             kind = 0xFF if in_procedure else 0xFD
             try:
                 reply += self.execute(statement, values, more, kind)
-            except SqlError as e:
-                return reply + error(e.number, str(e)) + done(more | DONE_ERROR, kind=kind)
-            except sqlite3.Error as e:
-                number_, message = sql_error(e)
-                return reply + error(number_, message) + done(more | DONE_ERROR, kind=kind)
+            except (SqlError, sqlite3.Error) as e:
+                return reply + error(getattr(e, "number", 50000), str(e)) + done(more | DONE_ERROR, kind=kind)
         return reply or done(0)
 
     def execute(self, statement, values, more, kind):
@@ -303,7 +262,7 @@ class Session:
         rows = cursor.fetchall()
         names = [d[0] for d in cursor.description]
         declared = self.declared_types()
-        columns = [column(n, declared.get(n.lower()), rows[0][i] if rows else None) for i, n in enumerate(names)]
+        columns = [column(n, declared.get(n.lower())) for n in names]
         reply = b"\x81" + struct.pack("<H", len(names))
         for (info, _), name in zip(columns, names):
             reply += struct.pack("<IH", 0, 0x0001) + info + b_varchar("" if name == "@@IDENTITY" else name)
@@ -337,19 +296,6 @@ def rewrite(sql):
     sql = re.sub(r"SELECT\s+@@IDENTITY", 'SELECT last_insert_rowid() AS "@@IDENTITY"', sql, flags=re.I)
     sql = re.sub(r"\b\w+\s+IDENTITY\s*\(\s*\d+\s*,\s*\d+\s*\)", "INTEGER", sql, flags=re.I)
     return re.sub(r"\[?dbo\]?\.", "", sql, flags=re.I)
-
-
-def sql_error(e):
-    message = str(e)
-    if "no such table" in message:
-        return 208, "Invalid object name '%s'." % message.split(":")[-1].strip()
-    if "no such column" in message:
-        return 207, "Invalid column name '%s'." % message.split(":")[-1].strip()
-    if "UNIQUE" in message:
-        return 2627, "Violation of PRIMARY KEY constraint. " + message
-    if "already exists" in message:
-        return 2714, "There is already an object named '%s' in the database." % message.split()[1]
-    return 102, "Incorrect syntax: " + message
 
 
 class Server:
