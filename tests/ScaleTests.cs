@@ -343,9 +343,9 @@ namespace VALTARA.Tests
         {
             Connect();
             device.Send("off");
-            Assert.Equal(TypeScaleError.TimeOut, scale.OpenCashDrawer().Error);
             DisplayInfo lost = WaitForReading(r => !r.IsConnected);
             Assert.Equal(TypeScaleError.TimeOut, lost.Error);
+            Assert.Equal(TypeScaleError.TimeOut, scale.OpenCashDrawer().Error);
             device.Send("on");
             WaitForReading(r => r.IsConnected && r.Ok);
         }
