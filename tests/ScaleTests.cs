@@ -342,10 +342,13 @@ namespace VALTARA.Tests
         public void ReportsTimeOutWhenTheScaleIsOff()
         {
             Connect();
+            // Called as the lost reading arrives, when no poll holds the port.
+            ResultFunction drawer = null;
+            scale.Refresh += (s, e) => drawer = drawer ?? (e.DisplayInfo.IsConnected ? null : scale.OpenCashDrawer());
             device.Send("off");
             DisplayInfo lost = WaitForReading(r => !r.IsConnected);
             Assert.Equal(TypeScaleError.TimeOut, lost.Error);
-            Assert.Equal(TypeScaleError.TimeOut, scale.OpenCashDrawer().Error);
+            Assert.Equal(TypeScaleError.TimeOut, drawer.Error);
             device.Send("on");
             WaitForReading(r => r.IsConnected && r.Ok);
         }
