@@ -26,7 +26,7 @@ STABLE_SECONDS = 0.4
 # Capacity index (parameter CapacityIndex) -> (capacity in kg, step in kg)
 CAPACITIES = {0: (6, 0.002), 1: (15, 0.005), 2: (30, 0.01), 3: (15, 0.005), 4: (30, 0.01),
               5: (12, 0.002), 6: (30, 0.005), 7: (3, 0.001), 8: (6, 0.001), 9: (6, 0.002)}
-# (number, precision flag) -> [name, value as hex text]
+# (number, precision flag) -> value as hex text
 DEFAULT_PARAMETERS = {
     (1, 0): "02", (2, 0): "00", (3, 0): "00", (4, 0): "00", (5, 0): "01", (6, 0): "00",
     (7, 0): "00", (8, 0): "01", (9, 0): "00000000", (1, 1): "00", (2, 1): "02", (3, 1): "01",
@@ -61,7 +61,7 @@ class Scale:
         self.zero = 0.0
         self.tare, self.numeric_tare, self.fixed_tare = 0.0, False, False
         self.clear_item()
-        self.text, self.continuous_text, self.second_line = "", False, False
+        self.continuous_text, self.second_line = False, False
         self.parameters = dict(DEFAULT_PARAMETERS)
         self.pending, self.read_parameter = {}, None
         self.password, self.random_key = password, None
@@ -195,11 +195,11 @@ class Scale:
     def function_13(self, data):  # alphanumeric line
         mode, text = data[:1], data[1:]
         if mode == "2":
-            self.text, self.continuous_text, self.second_line = "", False, False
+            self.continuous_text, self.second_line = False, False
             return "0"
         if mode not in "0134" or (mode == "0" and len(text) != 1):
             return NAK, BAD_ARGUMENT
-        self.text, self.continuous_text, self.second_line = text, mode == "3", mode == "4"
+        self.continuous_text, self.second_line = mode == "3", mode == "4"
         return ACK
 
     def function_14(self, data):  # sale
@@ -307,7 +307,6 @@ class Scale:
         if mode == "7" and rest in ("G", "P", "K", "Z"):
             if rest in ("G", "K"):
                 self.clear_item()
-                self.text = ""
             if rest in ("P", "G", "K"):
                 self.zero, self.tare, self.numeric_tare, self.fixed_tare = 0.0, 0.0, False, False
             if rest == "K":
@@ -363,7 +362,7 @@ class Scale:
         if data not in ("1", "2"):
             return NAK, BAD_ARGUMENT
         self.clear_item()
-        self.text, self.continuous_text, self.second_line = "", False, False
+        self.continuous_text, self.second_line = False, False
         self.identified = self.authorized = False
         self.pending, self.read_parameter = {}, None
         if self.high_resolution_next_reset is not None:

@@ -32,9 +32,9 @@ sqlite3.register_adapter(decimal.Decimal, str)
 
 
 class SqlError(Exception):
-    def __init__(self, number, message, severity=16):
+    def __init__(self, number, message):
         Exception.__init__(self, message)
-        self.number, self.severity = number, severity
+        self.number = number
 
 
 def b_varchar(text):
