@@ -368,11 +368,7 @@ namespace VALTARA.Tests
         {
             SqlStandIn.SetLocalServer("127.0.0.1,1");
             Connect();
-            SaleResult sale = null;
-            scale.SaleCompleted += (s, e) => sale = e.Result;
-            scale.SaleAsync(1);
-            Assert.True(StandIn.Pump(() => sale != null, 30));
-            Assert.Equal(TypeScaleError.ErrorDatabaseConnection, sale.Error);
+            Assert.Equal(TypeScaleError.ErrorDatabaseConnection, Sell().Error);
         }
 
         private SaleResult Sell()
