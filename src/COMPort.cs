@@ -171,7 +171,7 @@ namespace VALTARA
                         }
                     }
 
-                    isWaitingForTrama = (new TimeSpan(DateTime.Now.Ticks - startTime)).Seconds < TimeOut;
+                    isWaitingForTrama = (new TimeSpan(DateTime.Now.Ticks - startTime)).TotalSeconds < TimeOut;
                 }
 
                 return isTramaOk ? readedBytes : null;
