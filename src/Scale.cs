@@ -2354,8 +2354,8 @@ namespace VALTARA
         }
 
         /// <summary>
-        /// Polls the display until the action in progress ends, its error flag is set, or timeOut
-        /// seconds pass. With sendRefresh, each good reading is published and followed by a 120 ms
+        /// Polls the display until the action in progress ends, its error flag is set, a reading
+        /// fails, or timeOut seconds pass. With sendRefresh, each good reading is published and followed by a 120 ms
         /// pause; without it, readings follow each other with no pause.
         /// </summary>
         private ResultFunction GetResponseActionInProgress(int timeOut, bool sendRefresh)
@@ -2375,6 +2375,10 @@ namespace VALTARA
                         System.Threading.Thread.Sleep(DEFAULT_AUTOREFRESH_INTERVAL);
                     }
                 }
+                else
+                {
+                    result = displayInfoSale;
+                }
 
                 // Whole seconds since the first poll are compared with timeOut; with timeOut 5,
                 // the loop ends at the first check after five seconds.
@@ -2383,9 +2387,9 @@ namespace VALTARA
             }
             while (result.Ok && !isTimeOut && displayInfoSale.Flags.HayAccionEnProgreso && !displayInfoSale.Flags.IsUltimaAccionErroneaEstatica);
 
-            // A timeout becomes TimeOut, and an error flag becomes the scale's error code.
-            // Otherwise the result is returned as constructed; callers check for an unset error
-            // and put in their own.
+            // A failed reading is returned as it is. A timeout becomes TimeOut, and an error flag
+            // becomes the scale's error code. Otherwise the result is returned as constructed;
+            // callers check for an unset error and put in their own.
             if (result.Ok)
             {
                 if (isTimeOut)

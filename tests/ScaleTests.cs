@@ -128,6 +128,15 @@ namespace VALTARA.Tests
             ResultFunction refused = scale.DoZero();
             Assert.False(refused.Ok);
             Assert.Equal(TypeScaleError.PesoExcesivoParaHacerZero, refused.Error);
+
+            // A reading that fails while the zero is in progress is what DoZero returns.
+            device.Send("0.1");
+            WaitForReading(r => r.Weight == 0.095m);
+            scale.Refresh += (s, e) => { if (e.DisplayInfo.DoingZero) scale.IsEnabled = false; };
+            ResultFunction lost = null;
+            System.Threading.ThreadPool.QueueUserWorkItem(_ => lost = scale.DoZero());
+            Assert.True(StandIn.Pump(() => lost != null, 10));
+            Assert.Equal(TypeScaleError.BalanzaNoHabilitada, lost.Error);
         }
 
         [Fact]
