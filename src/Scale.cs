@@ -1312,10 +1312,12 @@ namespace VALTARA
 
 
                 // If the scale shows no programmed price, the local item is sent again before
-                // selling. The result of that send is not checked.
+                // selling. The result of that send is not checked. SetItem clears
+                // IsExecutingFunction, so it is raised again for the rest of the sale.
                 if (!displayInfo.Flags.HayPrecioProgramado)
                 {
                     SetCurrentItem();
+                    IsExecutingFunction = true;
                 }
                 SaleResult result = DoSale(idSeller);
                 // The beep is given only when BeepWhenSelling is 1 and ModeSold is 0 in the loaded
