@@ -157,13 +157,14 @@ namespace VALTARA
 
         public void FixPrice(int price)
         {
-            this.IsPriceFixed = false;
+            this.IsPriceFixed = true;
             this.CurrentItem.Price = price;
         }
 
         public void FixUnits(int units)
         {
-            this.AreUnitsFixed = false;
+            // Units above zero are kept by SetItem until the next sale; a weight sale fixes none.
+            this.AreUnitsFixed = units > 0;
             this.CurrentItem.Units = units;
             // Units above zero mean a by-units sale; 0 or a negative count switches to weight.
             this.CurrentItem.SaleType = units > 0 ? SaleType.ByUnits : SaleType.ByWeight;

@@ -184,6 +184,9 @@ namespace VALTARA.Tests
             Assert.True(scale.SetUnits(3).Ok);
             DisplayInfo byUnits = WaitForReading(r => r.Units == 3 && r.Import == 9m);
             Assert.True(byUnits.Flags.IsProductoNoPesado);
+            // The price and units set by hand stay when another item is chosen.
+            Assert.True(scale.SetItem(8, SaleType.ByWeight, 400, false, 0, "Plums").Ok);
+            WaitForReading(r => r.Description == "Plums" && r.Units == 3 && r.Import == 9m);
             Assert.True(scale.ChangeSaleType().Ok);
             Assert.Equal(SaleType.ByWeight, scale.CurrentItem.SaleType);
             Assert.True(scale.ChangePriceSign().Ok);
