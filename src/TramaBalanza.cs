@@ -312,7 +312,8 @@ namespace VALTARA
         {
             char[] c = new char[1];
             c[0] = caracter;
-            byte[] b = Encoding.ASCII.GetBytes(c);
+            // Latin-1, so the Ç that NormalizarDatos writes goes out as its own byte, not '?'
+            byte[] b = Encoding.GetEncoding(28591).GetBytes(c);
             return b[0];
         }
         #endregion

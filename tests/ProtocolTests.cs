@@ -15,6 +15,7 @@ namespace VALTARA.Tests
             Assert.Equal(new byte[] { 0x02, (byte)'1', (byte)'3', (byte)'1', (byte)'~' }, request.Trama.Take(5).ToArray());
             Assert.Equal(0x03, request.Trama.Last());
             Assert.Equal(10, request.Trama.Length);
+            Assert.Equal(new byte[] { 0xC7, 0xC7 }, new TramaBalanza('1', '3', "çÇ").Trama.Skip(3).Take(2).ToArray());
 
             TramaBalanza read = new TramaBalanza(request.Trama);
             Assert.Equal(TipoTrama.Ok, read.RespuestaBalanza);
