@@ -31,7 +31,7 @@ namespace VALTARA
             int eofHead = response.IndexOf(';');
 
             string strWeight = response.Substring(iniHead + 1, eofHead - iniHead - 1);
-            CalibrateWeight = decimal.Parse(strWeight);
+            CalibrateWeight = decimal.Parse(strWeight, System.Globalization.CultureInfo.InvariantCulture);
             IsCalibrated = CalibrateWeight > (decimal)0.1;
         }
     }

@@ -151,7 +151,7 @@ namespace VALTARA.Tests
             Assert.Equal(new DateTime(2026, 12, 18, 10, 20, 30), clock.DateTime);
 
             CalibrateInfo calibration = new CalibrateInfo();
-            calibration.ParseCalibrateWeight("W:2.500;");
+            InCulture("es-ES", () => calibration.ParseCalibrateWeight("W:2.500;"));
             Assert.Equal(2.5m, calibration.CalibrateWeight);
             Assert.True(calibration.IsCalibrated);
             calibration.ParseCalibrateWeight("W:0.1;");
@@ -162,6 +162,23 @@ namespace VALTARA.Tests
             Assert.Equal(123.45m, total.GrandTotal);
             total.ParseDataGrandTotal("-0000500;", 3);
             Assert.Equal(-0.5m, total.GrandTotal);
+        }
+
+        /// <summary>
+        /// Runs the action with the regional settings of the culture named, as on such a machine.
+        /// </summary>
+        public static void InCulture(string name, Action action)
+        {
+            System.Globalization.CultureInfo previous = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(name);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = previous;
+            }
         }
     }
 }
