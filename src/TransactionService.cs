@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.Text;
 
 namespace VALTARA
@@ -133,18 +134,18 @@ namespace VALTARA
         }
 
         /// <summary>
-        /// Calculates the hash
+        /// Calculates the hash, with the same text on any machine's regional settings
         /// </summary>
         private int CalculateHash(Transaction transaction)
         {
             StringBuilder hash = new StringBuilder();
-            hash.Append(transaction.Date.ToString("dd-MM-yyyy HH:mm:ss"));
-            hash.Append(transaction.Weight.ToString("#0.000"));
-            hash.Append(transaction.Units.ToString("#0.000"));
+            hash.Append(transaction.Date.ToString("dd-MM-yyyy HH:mm:ss", CultureInfo.InvariantCulture));
+            hash.Append(transaction.Weight.ToString("#0.000", CultureInfo.InvariantCulture));
+            hash.Append(transaction.Units.ToString("#0.000", CultureInfo.InvariantCulture));
             hash.Append("N.O.R.D.A.X.");
-            hash.Append(transaction.Tare.ToString("#0.000"));
-            hash.Append(transaction.Import.ToString("#0.00"));
-            hash.Append(transaction.Price.ToString("#0.00"));
+            hash.Append(transaction.Tare.ToString("#0.000", CultureInfo.InvariantCulture));
+            hash.Append(transaction.Import.ToString("#0.00", CultureInfo.InvariantCulture));
+            hash.Append(transaction.Price.ToString("#0.00", CultureInfo.InvariantCulture));
             hash.Append(transaction.IsReturn ? "TRUE" : "FALSE");
             hash.Append(transaction.IsVoid ? "TRUE" : "FALSE");
             hash.Append(transaction.IdSeller.ToString());

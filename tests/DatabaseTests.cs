@@ -67,6 +67,7 @@ namespace VALTARA.Tests
             Assert.Equal(sale.Date, stored.Date);
             Assert.Equal(new object[] { 1.25m, 2.5m, 3.13m, 0.1m, 4, 7, false }, new object[] { stored.Weight, stored.Price, stored.Import, stored.Tare, stored.IdSeller, stored.IdItem, stored.IsReturn });
             Assert.True(service.TestCRC(stored));
+            ProtocolTests.InCulture("es-ES", () => Assert.True(service.TestCRC(stored)));
             stored.Import = 3.14m;
             Assert.False(service.TestCRC(stored));
 
