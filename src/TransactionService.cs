@@ -173,6 +173,8 @@ namespace VALTARA
 
             command.Parameters["@Date"].Value = ParamsHelper.GetDateOrDBNull(transaction.Date);
             command.Parameters["@Weight"].Value = transaction.Weight;
+            // The column holds whole units, so the CRC is calculated on the value stored
+            transaction.Units = Math.Round(transaction.Units);
             command.Parameters["@Units"].Value = transaction.Units;
             command.Parameters["@Price"].Value = transaction.Price;
             command.Parameters["@Import"].Value = transaction.Import;
