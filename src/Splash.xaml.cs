@@ -147,6 +147,7 @@ namespace VALTARA
             this.PortInfo = "";
             this.FirmwareVersion = "";
             this.ScaleCalibration = "";
+            this.DatabaseConnection = "";
             this.imgLibraryChecksum.Source = null;
             this.imgScaleAccess.Source = null;
             this.imgScaleVersion.Source = null;
