@@ -8,6 +8,7 @@ namespace VALTARA
         #region Atributos privados
 
         private static Dictionary<string, string> resources;
+        private static readonly object resourcesLock = new object();
 
         #endregion
         #region Métodos públicos
@@ -16,10 +17,13 @@ namespace VALTARA
         {
             string sValue = "";
 
-            //Si es la primera vez que se accede a algún recurso, los creamos
-            if (resources == null)
+            //Si es la primera vez que se accede a algún recurso, los creamos; otro hilo espera a que estén todos
+            lock (resourcesLock)
             {
-                InstanciarResources();
+                if (resources == null)
+                {
+                    InstanciarResources();
+                }
             }
 
             if (sKey != null)
