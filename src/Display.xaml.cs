@@ -55,6 +55,10 @@ namespace VALTARA
             {
                 if (this.scale != value)
                 {
+                    if (this.scale != null)
+                    {
+                        this.scale.Refresh -= new System.EventHandler<RefreshEventArgs>(scale_Refresh);
+                    }
                     this.scale = value;
                     this.scale.Refresh += new System.EventHandler<RefreshEventArgs>(scale_Refresh);
                 }
