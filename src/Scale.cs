@@ -1422,7 +1422,7 @@ namespace VALTARA
                             displayInfo.Import = displayInfoSale.Import;
                             if (IsModoPacking && CurrentItem != null)
                             {
-                                displayInfo.Description = CurrentItem.Description;
+                                displayInfoSale.Description = CurrentItem.Description;
                             }
                             SendRefresh(displayInfoSale);
                             System.Threading.Thread.Sleep(DEFAULT_AUTOREFRESH_INTERVAL);
