@@ -2357,8 +2357,8 @@ namespace VALTARA
 
         /// <summary>
         /// Polls the display until the action in progress ends, its error flag is set, a reading
-        /// fails, or timeOut seconds pass. With sendRefresh, each good reading is published and followed by a 120 ms
-        /// pause; without it, readings follow each other with no pause.
+        /// fails, or timeOut seconds pass. With sendRefresh, each good reading is published and
+        /// followed by a 120 ms pause; without it, readings follow each other with no pause.
         /// </summary>
         private ResultFunction GetResponseActionInProgress(int timeOut, bool sendRefresh)
         {

@@ -17,7 +17,8 @@ namespace VALTARA
         {
             string sValue = "";
 
-            //Si es la primera vez que se accede a algún recurso, los creamos; otro hilo espera a que estén todos
+            //Si es la primera vez que se accede a algún recurso, los creamos;
+            //otro hilo espera a que estén todos
             lock (resourcesLock)
             {
                 if (resources == null)
