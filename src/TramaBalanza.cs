@@ -138,7 +138,7 @@ namespace VALTARA
             StringBuilder datosNormalizados = new StringBuilder();
             for (int i = 0; i < datos.Length; i++)
             {
-                switch ((char)datos[i])
+                switch (datos[i])
                 {
                     case 'Ñ':
                         datosNormalizados.Append('~');
@@ -247,8 +247,8 @@ namespace VALTARA
             {
                 int sumCRC = 0;
                 int indice = 1;// Descartamos el 0x02
-                int guindex = Trama.Length;
-                for (; indice < System.Math.Abs(guindex - 5); indice++)
+                int sizeTrama = Trama.Length;
+                for (; indice < System.Math.Abs(sizeTrama - 5); indice++)
                 {
                     if (Trama[indice] >= 0x30)
                         sumCRC = sumCRC + (Trama[indice] - 0x30);//pasa a decimal
@@ -256,7 +256,7 @@ namespace VALTARA
                         sumCRC = sumCRC + Trama[indice];
                 }
 
-                sumCRC = sumCRC + (guindex - 6);
+                sumCRC = sumCRC + (sizeTrama - 6);
 
                 if (Trama[indice] - 0x30 != (sumCRC & 0xF000) >> 0x0C
                     || Trama[indice + 1] - 0x30 != (sumCRC & 0x0F00) >> 0x08
