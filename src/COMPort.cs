@@ -190,11 +190,11 @@ namespace VALTARA
             int sizeActualArray = array.Length;
             Array.Resize(ref array, array.Length + bytesToAdd.Length);
 
-            int i2 = 0;
+            int indexBytesToAdd = 0;
             for (int index = sizeActualArray; index < array.Length; index++)
             {
-                array[index] = bytesToAdd[i2];
-                i2++;
+                array[index] = bytesToAdd[indexBytesToAdd];
+                indexBytesToAdd++;
             }
         }
 
