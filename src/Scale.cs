@@ -803,11 +803,11 @@ namespace VALTARA
                     // unstable-weight answer is retried once after 240 ms.
                     if (displayInfo.Weight == 0.0m)
                     {
-                        ResultFunction rs = (ExecuteFunction('4', '1', "030000000", out response));
+                        ResultFunction rs = ExecuteFunction('4', '1', "030000000", out response);
                         if(rs.Error == TypeScaleError.PesoInestable)
                         {
                             System.Threading.Thread.Sleep(SLEEP_TIME_BUSY_SCALE);
-                            rs = (ExecuteFunction('4', '1', "030000000", out response));
+                            rs = ExecuteFunction('4', '1', "030000000", out response);
                         }
                         result = new TareResult(rs);
                     }
@@ -1371,7 +1371,7 @@ namespace VALTARA
         /// Registers the sale on the scale and builds the transaction from the display as read just
         /// before the request, updated with any weight change seen while the scale finished.
         /// </summary>
-        private VALTARA.SaleResult DoSale(int idSeller)
+        private SaleResult DoSale(int idSeller)
         {
             DisplayInfo displayInfo = new DisplayInfo();
             bool isTimeOut = false;
@@ -1645,7 +1645,7 @@ namespace VALTARA
                     // fields skipped. A response with fewer fields throws and is returned as an
                     // exception result with an empty value.
                     string[] values = response.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-                    value = values[5].Substring(0, values[5].Length);
+                    value = values[5];
                 }
 
                 return result;
@@ -2419,12 +2419,12 @@ namespace VALTARA
             TypeScaleError error = TypeScaleError.Unknown;
             try
             {
-                string strTypeFunction = "";
-                TipoTrama tipoTramaResponse = this.Port.ExecuteFunction('1', '1', "2", out strTypeFunction);
+                string response = "";
+                TipoTrama tipoTramaResponse = this.Port.ExecuteFunction('1', '1', "2", out response);
                 if (tipoTramaResponse == TipoTrama.COMPortExecutingFunction)
                 {
                     System.Threading.Thread.Sleep(SLEEP_TIME_BUSY_SCALE);
-                    tipoTramaResponse = this.Port.ExecuteFunction('1', '1', "2", out strTypeFunction);
+                    tipoTramaResponse = this.Port.ExecuteFunction('1', '1', "2", out response);
                 }
 
                 if (tipoTramaResponse == TipoTrama.Ok)
@@ -2432,7 +2432,7 @@ namespace VALTARA
                     // Characters 4 and 5 of the response are a hexadecimal code cast to
                     // TypeScaleError, so "1A" gives 26. A short or non-hex response, or any other
                     // exception, yields Unknown.
-                    string errorHex = strTypeFunction.Substring(4, 2);
+                    string errorHex = response.Substring(4, 2);
                     int intCode = Convert.ToInt32(errorHex, 16);
                     error = (TypeScaleError)intCode;
                 }
