@@ -32,7 +32,7 @@ namespace VALTARA
 
             string strWeight = response.Substring(iniHead + 1, eofHead - iniHead - 1);
             CalibrateWeight = decimal.Parse(strWeight, System.Globalization.CultureInfo.InvariantCulture);
-            IsCalibrated = CalibrateWeight > (decimal)0.1;
+            IsCalibrated = CalibrateWeight > 0.1M;
         }
     }
 }

@@ -63,7 +63,7 @@ namespace VALTARA
             string[] infoDisplay = dataFiltered.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
 
             //Extraemos flags
-            var byteRepresentation = Convert.ToString((Int32)Convert.ToInt32(infoDisplay[0], 16), 2);
+            var byteRepresentation = Convert.ToString(Convert.ToInt32(infoDisplay[0], 16), 2);
             Flags = new DisplayFlags(byteRepresentation);
 
             //Extraemos pesoTara

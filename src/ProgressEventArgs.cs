@@ -15,7 +15,7 @@ namespace VALTARA
 
         public ProgressEventArgs(int currentProgress, int maxProgress)
         {
-            this.ProgressPercentage = (int)(((double)(currentProgress * 100)) / ((double)maxProgress));
+            this.ProgressPercentage = (int)((double)(currentProgress * 100) / maxProgress);
         }
 
         public int ProgressPercentage { get; private set; }
