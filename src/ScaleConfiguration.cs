@@ -485,7 +485,6 @@ namespace VALTARA
                     break;
                 // Returns early with width 12 for the MAC text.
                 case ScaleParameter.MACAdress:
-                    strValueHex = (macAdress == null ? "" : macAdress);
                     return HelperString.FixLenghtString(macAdress, 12, '0');
                 // A parameter without a case returns an empty string and skips the width fixing.
                 default:
