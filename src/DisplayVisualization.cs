@@ -553,7 +553,7 @@ namespace VALTARA
                 }
                 Price = info.Price.ToString("#0.0");
                 Import = info.Import.ToString("#0");
-                PriceSufix = string.Format("");
+                PriceSufix = "";
                 CurrencyVisibility = Visibility.Collapsed;
                 OpacityTare = 0;
                 OpacityStability = info.Flags.HayPesoEstable ? 1 : 0.07;

@@ -301,7 +301,7 @@ namespace VALTARA
                             if (subKeyName.StartsWith("MSSQL."))
                             {
                                 //Abre la subcarpeta
-                                using (Microsoft.Win32.RegistryKey regKey = hklmOpenKey.OpenSubKey(subKeyName.ToString(), false))
+                                using (Microsoft.Win32.RegistryKey regKey = hklmOpenKey.OpenSubKey(subKeyName, false))
                                 {
                                     if (regKey != null)
                                     {
